@@ -123,9 +123,10 @@ namespace RepliCliWS
                 {
                     DirectoryInfo dir = new DirectoryInfo(NmDirComandos);
 
-                    // The list is taken once per pass. Files that arrive later wait for the next
-                    // pass.
+                    // The list is taken once per pass, in name order as Windows lists it. Files that
+                    // arrive later wait for the next pass.
                     FileInfo[] comandos = dir.GetFiles("*.cmd");
+                    Array.Sort(comandos, (a, b) => string.CompareOrdinal(a.Name, b.Name));
 
                     System.Threading.Thread.Sleep(1000);
                     foreach (FileInfo file in comandos)
