@@ -76,7 +76,7 @@ def run_batch(sql):
         with db_lock:
             cursor = db.execute(to_sqlite(sql))
             rows = cursor.fetchall()
-    except (sqlite3.Error, ValueError) as exc:
+    except sqlite3.Error as exc:
         return error(50000, 16, str(exc)) + done(0x02)
     if cursor.description is None:
         return done(0x10, cursor.rowcount) if cursor.rowcount >= 0 else done(0)
