@@ -3,7 +3,8 @@
 
 Speaks enough TDS 7.4 on 127.0.0.1 for Mono's SqlClient (PRELOGIN without encryption, LOGIN7,
 SQL batches) and runs each statement on one in-memory SQLite database shared by all connections.
-The T-SQL the programs send is mapped onto SQLite: GetDate(), isnull(), datediff(ss, a, b).
+The T-SQL the programs send is mapped onto SQLite: GetDate(), isnull(), datediff(ss, a, b), and a
+leading WAITFOR DELAY.
 
 Use: sqlserver_tds.py PORT USER PASSWORD [SCRIPT.sql ...]   (the scripts run once, at start)
 """
@@ -14,6 +15,7 @@ import sqlite3
 import struct
 import sys
 import threading
+import time
 
 PORT, USER, PASSWORD, SCRIPTS = int(sys.argv[1]), sys.argv[2], sys.argv[3], sys.argv[4:]
 COLLATION = bytes([0x09, 0x04, 0xD0, 0x00, 0x34])  # Latin1_General_CI_AS
@@ -72,6 +74,11 @@ def error(number, severity, message):
 
 def run_batch(sql):
     """Answer to one SQL batch: the rows of a query, or the count of rows changed."""
+    wait = re.match(r"\s*waitfor\s+delay\s+'(\d+):(\d+):(\d+)'", sql, re.I)
+    if wait:  # a leading WAITFOR DELAY 'hh:mm:ss' pauses before the rest of the batch runs
+        hours, minutes, seconds = map(int, wait.groups())
+        time.sleep(hours * 3600 + minutes * 60 + seconds)
+        sql = sql[wait.end():]
     try:
         with db_lock:
             cursor = db.execute(to_sqlite(sql))

@@ -49,6 +49,8 @@ namespace Testes
             Assert.Equal(2, sql.ExecSqlCmd("update tTeste set Nome=Nome where Id>=2"));
             Assert.Equal(3, sql.ExecSqlRetLong("select Id, Nome from tTeste where Nome='tres'"));
             Assert.Equal(-1, sql.ExecSqlRetLong("select Id from tTeste where Nome='quatro'"));
+            // Uma consulta de mais de 30 s (o padrão do SqlCommand) cabe nos 180 s de ExecSqlRetLong
+            Assert.Equal(3, sql.ExecSqlRetLong("waitfor delay '00:00:31' select Id from tTeste where Nome='tres'"));
         }
 
         [Fact]

@@ -104,8 +104,8 @@ namespace ManutencaoCadastral
             {
                 Log.GravaLogNivel1(5, "[ExecSqlCmd]" + strCmd);
                 SqlCommand com = new SqlCommand(strCmd, conn);
-                dr = com.ExecuteReader();
                 com.CommandTimeout = (180);
+                dr = com.ExecuteReader();
                 // Only the first column of the first row is read, and -1 remains when no row comes
                 // back. A NULL there turns into an empty string, which fails to parse and so ends
                 // the process.
