@@ -51,8 +51,13 @@ namespace Testes
             diag.Finaliza = true;
             Assert.False(diag.TemOutraInstanciaNoAr());
 
+            // Batida e consulta no mesmo segundo: a diferença 0 também é outra cópia no ar
+            while (System.DateTime.Now.Millisecond > 500)
+                Thread.Sleep(10);
             new Thread(diag.SetaDataHoraUltimaAtualizacao) { IsBackground = true }.Start();
-            Thread.Sleep(1500);
+            Thread.Sleep(200);
+            Assert.True(diag.TemOutraInstanciaNoAr());
+            Thread.Sleep(1300);
             Assert.True(diag.TemOutraInstanciaNoAr());
             Thread.Sleep(2000);
             Assert.False(diag.TemOutraInstanciaNoAr());

@@ -29,13 +29,14 @@ namespace RepliCliWS
             string sqlCmd;
             Int64 lDiferencaDT = 0;
 
-            // isnull turns a never-set timestamp into 0 seconds. With no matching row,
-            // ExecSqlRetLong returns -1, and -1 passes neither test below.
-            sqlCmd = "select isnull(datediff(ss,DataHoraUltimaAtualizacao,GetDate()),0) from tdiagnostico where CodigoPrograma="+ CodigoPrograma;
+            // isnull turns a never-set timestamp into -2, which no heartbeat gives (one written in the
+            // same second gives 0). With no matching row, ExecSqlRetLong returns -1, and -1 passes
+            // neither test below.
+            sqlCmd = "select isnull(datediff(ss,DataHoraUltimaAtualizacao,GetDate()),-2) from tdiagnostico where CodigoPrograma="+ CodigoPrograma;
             lDiferencaDT = sql_princMR.ExecSqlRetLong(sqlCmd);
 
             //Se tiver passado um tempo maior que o permitido, ou for a primeira vez devolve false para criar o outro GE/PS
-            if (lDiferencaDT == 0 || lDiferencaDT > TempoAtualizacao)
+            if (lDiferencaDT == -2 || lDiferencaDT > TempoAtualizacao)
                 return false;
             else
                 return true;
