@@ -138,6 +138,20 @@ namespace Testes
         }
 
         [Fact]
+        public void ComandoFicaNaPastaSeOWebServiceNaoResponde()
+        {
+            CTrataFilaComandos fila = NovaFila("replicli", 0, "Comandos");
+            File.WriteAllText("RepliCliWS.xml", File.ReadAllText("RepliCliWS.xml").Replace(":8091/", ":8092/"));
+            File.WriteAllText("Comandos/001.cmd", "comando guardado", Encoding.UTF7);
+            Thread looping = new Thread(fila.LoopingMensagens);
+            looping.Start();
+            Assert.True(Espera(() => LeArquivo("LogRepliCliWS01.log").Contains("EnviaComando Erro")));
+            fila.Finaliza = true;
+            Assert.True(looping.Join(20000));
+            Assert.Equal("comando guardado", File.ReadAllText("Comandos/001.cmd", Encoding.UTF7));
+        }
+
+        [Fact]
         public void PastaDeComandosInexistenteELogadaSemExcecao()
         {
             CTrataFilaComandos fila = NovaFila("replicli", 0, "NaoExiste");

@@ -46,9 +46,9 @@ namespace RepliCliWS
             }
             catch (Exception exp)
             {
-                // Errors are logged and swallowed, so the caller deletes the file whether or not
-                // the send worked.
+                // Errors are logged and passed on, so the caller keeps the file for the next pass.
                 Log.GravaLogNivel1(1, "EnviaComando Erro " + exp.Message);
+                throw;
             }
             finally
             {
@@ -144,7 +144,8 @@ namespace RepliCliWS
 
                             System.Threading.Thread.Sleep(500);
                             Log.MostraMsgTela("Removendo arquivo: " + file.Name);
-                            // If the read throws, the file stays and is retried on the next pass.
+                            // If the read or the send throws, the file stays and is retried on the
+                            // next pass.
                             // If the delete throws, it is sent again on the next pass.
                             file.Delete();
                         }
