@@ -15,7 +15,7 @@ namespace Testes
         [InlineData("ManutencaoCadastral", "LogManutencaoCadastral")]
         public void GravaLogNivel1FiltraERodaOsArquivos(string programa, string nmLog)
         {
-            NovaPasta(programa, 3, 50, "");
+            NovaPasta(programa, 3, 100, "");
             Func<dynamic> novoLog = () => programa == "RepliCliWS" ? (object)new RepliCliWS.CLog() : new MC::ManutencaoCadastral.CLog();
             Func<string> indiceSalvo = () => { XmlDocument xml = new XmlDocument(); xml.Load(programa + ".xml"); return xml.SelectSingleNode("//IndiceLog").InnerText; };
             File.WriteAllText(nmLog + "02.log", "antigo");
@@ -27,7 +27,7 @@ namespace Testes
             Assert.Equal("", LeArquivo(nmLog + "02.log").Replace("antigo", ""));
             Assert.DoesNotContain("acima do nivel", LeArquivo(nmLog + "01.log"));
 
-            // 64 >= 50: the next line goes to index 2, whose old file is emptied first
+            // Two lines of about 53 bytes each, timestamp included, reach 100: the next line goes to index 2, whose old file is emptied first
             log.GravaLogNivel1((short)1, "cccc");
             string arquivo02 = LeArquivo(nmLog + "02.log");
             Assert.Contains("cccc", arquivo02);
@@ -38,7 +38,7 @@ namespace Testes
             Assert.Equal(arquivo02.Length, (long)outro.TamLog);
 
             // After QtMaxLog (2) the index wraps to 1
-            log.GravaLogNivel1((short)1, new string('d', 44));
+            log.GravaLogNivel1((short)1, new string('d', 60));
             log.GravaLogNivel1((short)1, "eeee");
             Assert.Equal("1", indiceSalvo());
             Assert.DoesNotContain("aaaa", LeArquivo(nmLog + "01.log"));

@@ -53,6 +53,8 @@ namespace RepliCliWS
                     cLeXml.GravaPropriedade("/RepliCliWS/Debug/IndiceLog", (int)IndiceLog);
                     TamLog = 0;
                     NmArqLog = NmDirLog + "\\" + NM_LOG + IndiceLog.ToString("00") + ".log";
+                    // As in GravaLogNivel1, the reused slot is emptied before writing starts.
+                    File.Delete(NmArqLog);
                 }
                 else
                     TamLog = info.Length;
@@ -84,10 +86,10 @@ namespace RepliCliWS
                         if (File.Exists(NmArqLog))
                             new FileInfo(NmArqLog).Delete();
                     }
-                    File.AppendAllText(NmArqLog, "[" + DateTime.Now.ToString() + "] " + Texto + Environment.NewLine);
-                    // The count covers only Texto plus two for the line break. The timestamp
-                    // prefix is not counted, so files end somewhat above TamMaxLog.
-                    TamLog += Texto.Length + 2;
+                    String linha = "[" + DateTime.Now.ToString() + "] " + Texto + Environment.NewLine;
+                    File.AppendAllText(NmArqLog, linha);
+                    // The count is the bytes of the whole line, timestamp and line break included.
+                    TamLog += System.Text.Encoding.UTF8.GetByteCount(linha);
                 }
             }
             catch (Exception) { }

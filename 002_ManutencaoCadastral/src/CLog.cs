@@ -55,6 +55,8 @@ namespace ManutencaoCadastral
                     xml.GravaPropriedade("/ManutencaoCadastral/Debug/IndiceLog", (int)IndiceLog);
                     TamLog = 0;
                     NmArqLog = NmDirLog + "\\" + NM_LOG + IndiceLog.ToString("00") + ".log";
+                    // As in GravaLogNivel1, the existing file at the new index is deleted.
+                    System.IO.File.Delete(NmArqLog);
                 }
                 else
                 {
@@ -99,9 +101,10 @@ namespace ManutencaoCadastral
                         fi.Delete();
                     }
                 }
-                System.IO.File.AppendAllText(NmArqLog, "[" + DateTime.Now.ToString() + "] " + Texto + "\r\n");
-                // The tracked size counts the characters of Texto plus two for the line break.
-                TamLog = TamLog + Texto.Length + 2;
+                string linha = "[" + DateTime.Now.ToString() + "] " + Texto + "\r\n";
+                System.IO.File.AppendAllText(NmArqLog, linha);
+                // The tracked size counts the bytes of the whole line, timestamp included.
+                TamLog = TamLog + System.Text.Encoding.UTF8.GetByteCount(linha);
             }
             catch (Exception)
             {
