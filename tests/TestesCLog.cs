@@ -27,7 +27,8 @@ namespace Testes
             Assert.Equal("", LeArquivo(nmLog + "02.log").Replace("antigo", ""));
             Assert.DoesNotContain("acima do nivel", LeArquivo(nmLog + "01.log"));
 
-            // Two lines of about 53 bytes each, timestamp included, reach 100: the next line goes to index 2, whose old file is emptied first
+            // Two lines of about 53 bytes each, timestamp included, reach 100: the next line goes
+            // to index 2, whose old file is emptied first
             log.GravaLogNivel1((short)1, "cccc");
             string arquivo02 = LeArquivo(nmLog + "02.log");
             Assert.Contains("cccc", arquivo02);
