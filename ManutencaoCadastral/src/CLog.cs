@@ -52,7 +52,7 @@ namespace ManutencaoCadastral
                     {
                         IndiceLog++;
                     }
-                    xml.GravaPropriedade("/ManutencaoCadastral/Debug/IndiceLog", (int)IndiceLog);
+                    xml.GravaPropriedade("/ManutencaoCadastral/Debug/IndiceLog", IndiceLog);
                     TamLog = 0;
                     NmArqLog = NmDirLog + "\\" + NM_LOG + IndiceLog.ToString("00") + ".log";
                     // As in GravaLogNivel1, the existing file at the new index is deleted.
@@ -90,7 +90,7 @@ namespace ManutencaoCadastral
                         IndiceLog++;
                     }
                     CTrataXML xml = new CTrataXML("ManutencaoCadastral.xml");
-                    xml.GravaPropriedade("/ManutencaoCadastral/Debug/IndiceLog", (int)IndiceLog);
+                    xml.GravaPropriedade("/ManutencaoCadastral/Debug/IndiceLog", IndiceLog);
                     TamLog = 0;
 
                     NmArqLog = NmDirLog + "\\" + NM_LOG + IndiceLog.ToString("00") + ".log";

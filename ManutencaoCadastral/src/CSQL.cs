@@ -104,7 +104,7 @@ namespace ManutencaoCadastral
             {
                 Log.GravaLogNivel1(5, "[ExecSqlCmd]" + strCmd);
                 SqlCommand com = new SqlCommand(strCmd, conn);
-                com.CommandTimeout = (180);
+                com.CommandTimeout = 180;
                 dr = com.ExecuteReader();
                 // Only the first column of the first row is read, and -1 remains when no row comes
                 // back. A NULL there turns into an empty string, which fails to parse and so ends

@@ -50,7 +50,7 @@ namespace RepliCliWS
                     else
                         IndiceLog++;
                     // Saving the index lets the next start continue in the same file.
-                    cLeXml.GravaPropriedade("/RepliCliWS/Debug/IndiceLog", (int)IndiceLog);
+                    cLeXml.GravaPropriedade("/RepliCliWS/Debug/IndiceLog", IndiceLog);
                     TamLog = 0;
                     NmArqLog = NmDirLog + "\\" + NM_LOG + IndiceLog.ToString("00") + ".log";
                     // As in GravaLogNivel1, the reused slot is emptied before writing starts.
@@ -78,7 +78,7 @@ namespace RepliCliWS
                         else
                             IndiceLog++;
                         CTrataXML cLeXml = new CTrataXML("RepliCliWS.xml");
-                        cLeXml.GravaPropriedade("/RepliCliWS/Debug/IndiceLog", (int)IndiceLog);
+                        cLeXml.GravaPropriedade("/RepliCliWS/Debug/IndiceLog", IndiceLog);
                         TamLog = 0;
                         NmArqLog = NmDirLog + @"\" + NM_LOG + IndiceLog.ToString("00") + ".log";
                         // The reused slot is emptied, so rotation overwrites the oldest file

@@ -52,7 +52,7 @@ namespace RepliCliWS
             {
                 Log.GravaLogNivel1(5, "[ExecSqlCmd]" + strCmd);
                 SqlCommand Cmd = new SqlCommand(strCmd, conn);
-                rc = (int)Cmd.ExecuteNonQuery();
+                rc = Cmd.ExecuteNonQuery();
             }
             catch (Exception Excecao)
             {
@@ -135,7 +135,7 @@ namespace RepliCliWS
             {
                 Log.GravaLogNivel1(5, "[ExecSqlCmdNaoDerruba]" + strCmd);
                 SqlCommand Cmd = new SqlCommand(strCmd, conn);
-                rc = (int)Cmd.ExecuteNonQuery();
+                rc = Cmd.ExecuteNonQuery();
             }
             catch (Exception Excecao)
             {

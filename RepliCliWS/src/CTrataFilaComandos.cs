@@ -92,7 +92,7 @@ namespace RepliCliWS
 
             try
             {
-                GravaLogXML = cExtXML.LePropriedadeTipoInt("/RepliCliWS/Config/GravaLogXML") == 1 ? true : false;
+                GravaLogXML = cExtXML.LePropriedadeTipoInt("/RepliCliWS/Config/GravaLogXML") == 1;
             }
             catch (Exception)
             {
