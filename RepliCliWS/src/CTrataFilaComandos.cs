@@ -32,8 +32,6 @@ namespace RepliCliWS
         {
             int delayRetorno = -1;
 
-            System.DateTime ini = System.DateTime.Now;
-
             RepliCliWSCmdAux ws = new RepliCliWSCmdAux();
 
             Log.GravaLogNivel1(1, "EnviaComando Inicio");
