@@ -26,7 +26,7 @@ namespace ManutencaoCadastral
         public int Conecta(string szDbName, string szUserName, string szPassWord, string szIPServidor)
         {
             int				iRet;
-            string			szCmd;
+            string			szConnection;
 
             iRet = -1;
 
@@ -38,11 +38,11 @@ namespace ManutencaoCadastral
             csb.Password = szPassWord ?? "";
             csb.InitialCatalog = szDbName ?? "";
             csb.DataSource = szIPServidor ?? "";
-            szCmd = csb.ConnectionString;
+            szConnection = csb.ConnectionString;
             ///////////////////
             try
             {
-                conn = new SqlConnection(szCmd); // Cria o objeto com os parametros acima
+                conn = new SqlConnection(szConnection); // Cria o objeto com os parametros acima
                 conn.Open();                    // Abre a conexao
                 iRet = 0;                       // Conectou com sucesso
             }
